@@ -1,0 +1,8 @@
+namespace Briraria.Platform.Identity;
+
+public enum CheckPasswordExpiredResult
+{
+    Valid,
+    Invalid,
+    NoAccess,
+}

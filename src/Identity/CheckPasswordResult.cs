@@ -1,0 +1,8 @@
+namespace Briraria.Platform.Identity;
+
+public enum CheckPasswordResult
+{
+    Valid,
+    Invalid,
+    NoPassword
+}

@@ -1,0 +1,10 @@
+namespace Briraria.Platform.Identity;
+
+public static class IdentityOperationCode
+{
+    public const string LOGIN = "Login";
+
+    public const string LOGOUT = "Logout";
+
+    public const string CHANGE_PASSWORD = "ChangePassword";
+}
