@@ -21,4 +21,8 @@ public static class BrirariaClaimTypes
     /// Клейм для названия приложения
     /// </summary>
     public const string BrirariaAppName = "http://schemas.vendor.example/platform/identity/claims/eosappname";
+    /// <summary>
+    /// Claim that marks a temporary sign-in.
+    /// </summary>
+    public const string BrirariaTempSignIn = "http://schemas.vendor.example/platform/identity/claims/eostempsignin";
 }

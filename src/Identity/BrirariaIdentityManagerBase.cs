@@ -2,7 +2,7 @@ using Briraria.Platform.Identity.Exceptions;
 using Briraria.Platform.Identity.Extensions;
 using Briraria.Platform.Identity.Localization;
 using Briraria.Platform.Identity.Model;
-using Briraria.Platform.Identity.Models.Token;
+using Briraria.Platform.Identity.Authentication;
 using Briraria.Platform.Settings.Identity;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
@@ -125,7 +125,7 @@ namespace Briraria.Platform.Identity
         protected async Task<ClaimsIdentity> CreateClaimsIdentityAsync(string scheme, ICollection<Claim> additionalClaims = null, CancellationToken cancellationToken = default)
         {
             var claims = await UserManager.UserClaimsAsync(cancellationToken);
-            claims.Add(new Claim(Const.ClaimTypes.BrirariaBackendAddress, ContextAccessor.HttpContext.GetBackendAddress()));
+            claims.Add(new Claim(BrirariaClaimTypes.BrirariaBackendAddres, ContextAccessor.HttpContext.GetBackendAddress()));
             if (additionalClaims != null)
             {
                 claims = claims.Union(additionalClaims).ToArray();
@@ -158,21 +158,21 @@ namespace Briraria.Platform.Identity
                 additionalClaims = new List<Claim>();
             }
             // Временный логин, маркер обработки логина поставщиком OpenId
-            if (!additionalClaims.Any(p => p.Type == Const.ClaimTypes.BrirariaTempSignIn))
+            if (!additionalClaims.Any(p => p.Type == BrirariaClaimTypes.BrirariaTempSignIn))
             {
-                additionalClaims.Add(new Claim(Const.ClaimTypes.BrirariaTempSignIn, "true"));
+                additionalClaims.Add(new Claim(BrirariaClaimTypes.BrirariaTempSignIn, "true"));
             }
 
             // Чтобы избежать проблемы множественных временных входов, делаем безусловный signout
             await Context.SignOutAsync(scheme);
 
-            await Context.SignOutAsync(Briraria.Platform.Identity.Const.AuthenticationScheme.BrirariaTemp);
-            var identity = await CreateClaimsPrincipalAsync(Briraria.Platform.Identity.Const.AuthenticationScheme.BrirariaTemp, additionalClaims, cancellationToken);
+            await Context.SignOutAsync(BrirariaAuthenticationDefaults.TmpAuthenticationScheme);
+            var identity = await CreateClaimsPrincipalAsync(BrirariaAuthenticationDefaults.TmpAuthenticationScheme, additionalClaims, cancellationToken);
             var authProperties = new AuthenticationProperties
             {
                 IsPersistent = false
             };
-            await Context.SignInAsync(Briraria.Platform.Identity.Const.AuthenticationScheme.BrirariaTemp, identity, authProperties);
+            await Context.SignInAsync(BrirariaAuthenticationDefaults.TmpAuthenticationScheme, identity, authProperties);
         }
 
         /// <summary>
@@ -188,10 +188,10 @@ namespace Briraria.Platform.Identity
             {
                 additionalClaims = new List<Claim>();
             }
-            additionalClaims.Add(new Claim(Const.ClaimTypes.BrirariaTempSignIn, "true"));
+            additionalClaims.Add(new Claim(BrirariaClaimTypes.BrirariaTempSignIn, "true"));
             if (model.IsAuthTypeJwt())
             {
-                var claimIdentity = await CreateClaimsIdentityAsync(Briraria.Platform.Identity.Const.AuthenticationScheme.BrirariaTempJwt, additionalClaims, cancellationToken);
+                var claimIdentity = await CreateClaimsIdentityAsync(BrirariaAuthenticationDefaults.TmpJwtAuthenticationScheme, additionalClaims, cancellationToken);
                 return await JwtHelperService.GenerateTokenAsync(claimIdentity, 60, cancellationToken);
             }
             else
@@ -216,7 +216,7 @@ namespace Briraria.Platform.Identity
         protected virtual async Task RegularSignInAsync(string scheme, AuthenticationProperties properties, ICollection<Claim> additionalClaims = null, CancellationToken cancellationToken = default)
         {
             // Чтобы избежать проблемы множественных временных входов, делаем безусловный signout
-            await Context.SignOutAsync(Briraria.Platform.Identity.Const.AuthenticationScheme.BrirariaTemp);
+            await Context.SignOutAsync(BrirariaAuthenticationDefaults.TmpAuthenticationScheme);
 
             // Для отмены сессий, например, при блокировке пользователя делаем безусловный signout
             await Context.SignOutAsync(scheme, properties);
@@ -306,7 +306,7 @@ namespace Briraria.Platform.Identity
             }
 
             var resCheckPassword = await UserManager.CheckPasswordAsync(password, cancellationToken);
-            if (resCheckPassword != CheckPasswordResult.Success)
+            if (resCheckPassword != CheckPasswordResult.Valid)
             {
                 // Увеличиваем количество попыток и возможно блокируем аккаунт
                 await UserManager.IncreaseLoginAttemptsAndBlockAsync(cancellationToken);
@@ -320,7 +320,7 @@ namespace Briraria.Platform.Identity
             {
                 return BrirariaSignInResult.Fail(CommonErrors.NO_ACCESS, CommonErrors.Code.NoAccess);
             }
-            else if (resCheckPassword != CheckPasswordResult.Success)
+            else if (resCheckPassword != CheckPasswordResult.Valid)
             {
                 return BrirariaSignInResult.Fail(CommonErrors.INVALID_RESULT, CommonErrors.Code.InvalidResult);
             }
@@ -334,7 +334,7 @@ namespace Briraria.Platform.Identity
         /// </summary>
         public virtual string GetDefaultScheme()
         {
-            return Briraria.Platform.Identity.Const.AuthenticationScheme.Session;
+            return BrirariaAuthenticationDefaults.AuthenticationScheme;
         }
 
         /// <summary>
@@ -342,7 +342,7 @@ namespace Briraria.Platform.Identity
         /// </summary>
         public virtual string GetDefaultJwtScheme()
         {
-            return Briraria.Platform.Identity.Const.AuthenticationScheme.Jwt;
+            return BrirariaAuthenticationDefaults.JwtAuthenticationScheme;
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace Briraria.Platform.Identity
             {
                 var tmpJwt = await TemporarySignInAsync(scheme, model, new List<Claim>
                 {
-                    new Claim(Const.ClaimTypes.BrirariaSignInMethod, nameof(PasswordSignInAsync))
+                    new Claim(BrirariaClaimTypes.BrirariaSignInMethod, nameof(PasswordSignInAsync))
                 }, cancellationToken);
                 await PostTmpSessionAsync(null, userName, password, result, cancellationToken);
                 result = await CheckLoginConditionAndSignInAsync(scheme, isPersistent, model, tmpJwt, cancellationToken);
@@ -442,7 +442,7 @@ namespace Briraria.Platform.Identity
 
         /// <summary>
         /// Проверка условий входа
-        /// схема аутентификации Briraria.Platform.Identity.Const.AuthenticationScheme.BrirariaTemp
+        /// схема аутентификации BrirariaAuthenticationDefaults.TmpAuthenticationScheme
         /// </summary>
         /// <param name="model">Входная модель</param>
         /// <param name="cancellationToken">Токен отмены</param>
@@ -451,7 +451,7 @@ namespace Briraria.Platform.Identity
         {
             // Основной веб-сервер (BrirariaPlatformApp) конструирует свой запрос на вход в систему, поэтому нет необходимости
             // вызывать обработчиков LoginConditionCheckers - они уже сделали это на своей стадии
-            var fromBrirariaPlatform = Context.User.Claims.FirstOrDefault(p => p.Type == Const.ClaimTypes.BrirariaSignInMethod);
+            var fromBrirariaPlatform = Context.User.Claims.FirstOrDefault(p => p.Type == BrirariaClaimTypes.BrirariaSignInMethod);
             if (fromBrirariaPlatform?.Value == nameof(PasswordSignInAsync) || model is LoginInputModel)
             {
                 // Отправляется из первого окна с формой аутентификации BrirariaPlatform или при использовании SDK
@@ -490,7 +490,7 @@ namespace Briraria.Platform.Identity
             var appName = model.GetAppName();
             if (!string.IsNullOrWhiteSpace(appName))
             {
-                additionalClaims.Add(new Claim(Const.ClaimTypes.BrirariaAppName, appName));
+                additionalClaims.Add(new Claim(BrirariaClaimTypes.BrirariaAppName, appName));
             }
             return additionalClaims;
         }
@@ -529,7 +529,7 @@ namespace Briraria.Platform.Identity
         /// <param name="cancellationToken">Токен отмены</param>
         protected virtual async Task<BrirariaSignInResult> FixLoginConditionInnerAsync(LoginConditionParamsModelBase loginConditionParams, CancellationToken cancellationToken = default)
         {
-            if (loginConditionParams.Code == Const.LoginCondition.Code.ChangePassword)
+            if (loginConditionParams.Code == IdentityOperationCode.CHANGE_PASSWORD)
             {
                 // Обработчик по умолчанию
                 var changePasswordModel = (LoginConditionParamsChangePasswordModel)loginConditionParams;
@@ -537,7 +537,7 @@ namespace Briraria.Platform.Identity
                 {
                     // Проверяем старый пароль
                     var resCheckPassword = await UserManager.CheckPasswordAsync(changePasswordModel.OldPassword, cancellationToken);
-                    if (resCheckPassword != CheckPasswordResult.Success)
+                    if (resCheckPassword != CheckPasswordResult.Valid)
                     {
                         return BrirariaSignInResult.Fail(CommonErrors.WRONG_OLD_PASSWORD, CommonErrors.Code.WrongOldPassword);
                     }
@@ -641,7 +641,7 @@ namespace Briraria.Platform.Identity
             {
                 var tmpJwt = await TemporarySignInAsync(scheme, model, new List<Claim>
                 {
-                    new Claim(Const.ClaimTypes.BrirariaSignInMethod, nameof(WindowsSignInAsync))
+                    new Claim(BrirariaClaimTypes.BrirariaSignInMethod, nameof(WindowsSignInAsync))
                 }, cancellationToken);
                 await PostTmpSessionAsync(provider, userName, null, result, cancellationToken);
                 result = await CheckLoginConditionAndSignInAsync(scheme, isPersistent, model, tmpJwt, cancellationToken);
@@ -707,7 +707,7 @@ namespace Briraria.Platform.Identity
             {
                 var tmpJwt = await TemporarySignInAsync(scheme, model, new List<Claim>
                 {
-                    new(Const.ClaimTypes.BrirariaSignInMethod, nameof(OpenIdSignInAsync))
+                    new(BrirariaClaimTypes.BrirariaSignInMethod, nameof(OpenIdSignInAsync))
                 }, cancellationToken);
                 await PostTmpSessionAsync(provider, UserManager.GetUserName(), null, result, cancellationToken);
                 result = await CheckLoginConditionAndSignInAsync(scheme, isPersistent, model, tmpJwt, cancellationToken);
@@ -774,7 +774,7 @@ namespace Briraria.Platform.Identity
         /// <param name="returnUrl">Url возврата</param>
         /// <param name="cancellationToken">Токен отмены</param>
         /// <returns></returns>
-        public async Task<(bool hasActiveSession, string returnUrl)> HasActiveSessionAsync(string returnUrl, CancellationToken cancellationToken = default)
+        public async Task<(bool hasActiveSession, string redirectUrl)> HasActiveSessionAsync(string returnUrl, CancellationToken cancellationToken = default)
         {
             bool hasActiveSession = false;
             var authResult = await Context.AuthenticateAsync(GetCurrentScheme());
@@ -800,7 +800,7 @@ namespace Briraria.Platform.Identity
                 {
                     var loginConditionParams = new LoginConditionParamsModelBase
                     {
-                        Items = new Dictionary<string, string> { { Const.LoginCondition.Field.ReturnUrl, returnUrl } }
+                        Items = new Dictionary<string, string> { { LoginModelExtensions.RETURN_URL, returnUrl } }
                     };
 
                     returnUrlFinal = await GetReturnUrlAsync(loginConditionParams, cancellationToken);

@@ -78,13 +78,13 @@ namespace Briraria.Platform.Identity
         {
             // A caller that already supplies a session id claim reuses that session, so no second
             // session is stored for the same sign-in.
-            if (additionalClaims == null || !additionalClaims.Any(p => p.Type == BrirariaPlatformClaimNames.BrirariaSessionId))
+            if (additionalClaims == null || !additionalClaims.Any(p => p.Type == BrirariaClaimTypes.BrirariaSessionId))
             {
                 var sid = await CreateSessionAsync(scheme, additionalClaims, cancellationToken);
                 // The claim collection is mutated in place, so a caller-supplied list gains the
                 // session id claim.
                 additionalClaims ??= new List<Claim>();
-                additionalClaims.Add(new(BrirariaPlatformClaimNames.BrirariaSessionId, sid));
+                additionalClaims.Add(new(BrirariaClaimTypes.BrirariaSessionId, sid));
             }
 
             await base.RegularSignInAsync(scheme, properties, additionalClaims, cancellationToken);
@@ -101,7 +101,7 @@ namespace Briraria.Platform.Identity
             // claims already carry a session id.
             var sid = await CreateSessionAsync(scheme, additionalClaims, cancellationToken);
             additionalClaims ??= new List<Claim>();
-            additionalClaims.Add(new(BrirariaPlatformClaimNames.BrirariaSessionId, sid));
+            additionalClaims.Add(new(BrirariaClaimTypes.BrirariaSessionId, sid));
             var returnUrl = await base.RegularSignInAsync(scheme, model, properties, additionalClaims, cancellationToken);
             return returnUrl;
         }
@@ -115,7 +115,7 @@ namespace Briraria.Platform.Identity
             // identity may no longer be available afterwards. SingleOrDefault throws if two
             // matching identities or claims exist.
             var identity = Context.User.Identities.SingleOrDefault(i => i.AuthenticationType == scheme && i.IsAuthenticated);
-            var sessionIdStr = identity?.Claims?.SingleOrDefault(p => p.Type == BrirariaPlatformClaimNames.BrirariaSessionId)?.Value;
+            var sessionIdStr = identity?.Claims?.SingleOrDefault(p => p.Type == BrirariaClaimTypes.BrirariaSessionId)?.Value;
             await base.SignOutAsync(scheme, cancellationToken);
 
             if (!string.IsNullOrEmpty(sessionIdStr))

@@ -90,7 +90,7 @@ namespace Briraria.Platform.Identity
         /// </summary>
         public static BrirariaSignInResult Fail(
             string? message,
-            string? code,
+            string? code = null,
             string? loginConditionPath = null,
             bool? isStep = null) => new BrirariaSignInResult(State.Failed, message, code, loginConditionPath, isStep);
 

@@ -92,7 +92,7 @@ public class JwtHelperService : IJwtHelperService
         var signingKey = new BrirariaJwtSigningKey()
         {
             SigningAlgorithmType = jwtSigningCfg.SigningAlgorithmType,
-            Key = new Secret { Key = await _secretStore.SetValueAsync(keyValue.Base64Value, cancellationToken) },
+            Key = new Secret { Key = await _secretStore.SetValueAsync(keyValue.Key, cancellationToken) },
             ExpirationDate = DateTime.UtcNow.AddMinutes(jwtSigningCfg.ExpireMinutes)  // срок действия сгенерируем от текущего времени UTC
         };
         // Expired keys and keys for other algorithms are dropped, so the returned list holds only

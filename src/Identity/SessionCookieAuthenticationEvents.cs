@@ -42,7 +42,7 @@ public class
         var scheme = identity.AuthenticationType;
 
         // Извлекаем sessionId
-        var sessionIdStr = identity.Claims.FirstOrDefault(p => p.Type == "http://schemas.briraria.example/platform/identity/claims/eossessionid")?.Value;
+        var sessionIdStr = identity.Claims.FirstOrDefault(p => p.Type == BrirariaClaimTypes.BrirariaSessionId)?.Value;
 
         if (string.IsNullOrEmpty(sessionIdStr))
         {

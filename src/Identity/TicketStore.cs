@@ -15,7 +15,7 @@ namespace Briraria.Platform.Identity;
 /// </summary>
 public sealed class TicketStore : ITicketStore
 {
-    private const string SessionIdClaimType = "http://schemas.platform.example/platform/identity/claims/sessionid";
+    private const string SessionIdClaimType = BrirariaClaimTypes.BrirariaSessionId;
 
     private readonly string _authScheme;
     

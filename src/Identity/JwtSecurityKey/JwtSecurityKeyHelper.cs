@@ -20,8 +20,6 @@ public static class JwtSecurityKeyHelper
             case SigningAlgorithmType.HS384:
             case SigningAlgorithmType.HS512:
                 var symmetricSecurityKey = HmacKeyGenerator.GenerateKey(algType);
-                // The stored text is Base64, while ParseToSecurityKey reads HMAC text as UTF-8
-                // bytes, so the two forms do not round-trip.
                 return (symmetricSecurityKey, Convert.ToBase64String(symmetricSecurityKey.Key));
 
             case SigningAlgorithmType.RS256:
@@ -65,7 +63,7 @@ public static class JwtSecurityKeyHelper
             case SigningAlgorithmType.HS256:
             case SigningAlgorithmType.HS384:
             case SigningAlgorithmType.HS512:
-                return new SymmetricSecurityKey(Encoding.UTF8.GetBytes(key));
+                return new SymmetricSecurityKey(Convert.FromBase64String(key));
 
             case SigningAlgorithmType.RS256:
             case SigningAlgorithmType.RS384:

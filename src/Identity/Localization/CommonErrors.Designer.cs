@@ -252,5 +252,20 @@ namespace Briraria.Platform.Identity.Localization {
             get { return ResourceManager.GetString("SIGN_ALG_NOT_IMPLEMENTED", resourceCulture); }
         }
 
+        /// <summary>
+        ///   Коды ошибок: имена ключей ресурсов.
+        /// </summary>
+        public static class Code
+        {
+            public const string WrongUserNamePassword = nameof(WRONG_USER_NAME_PASSWORD);
+            public const string NoAccess = nameof(NO_ACCESS);
+            public const string InvalidResult = nameof(INVALID_RESULT);
+            public const string WrongOldPassword = nameof(WRONG_OLD_PASSWORD);
+            public const string WrongUserName = nameof(WRONG_USER_NAME);
+            public const string LoginFailed6 = nameof(LOGIN6);
+            public const string PasswordExpired = nameof(PASSWORD_EXPIRED);
+            public const string PasswordExpiredNoAccess = nameof(PASSWORD_EXPIRED_NO_ACCESS);
+        }
+
     }
 }
