@@ -32,6 +32,8 @@ public class ExampleApp : WebApplicationFactory<Program>
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
+        // As in production: an unhandled exception reaches the caller instead of an error page.
+        builder.UseEnvironment("Production");
         builder.UseSetting("ConnectionStrings:Identity", ConnectionString);
         foreach (var (key, value) in Settings)
         {
