@@ -64,9 +64,11 @@ public class ExampleApp : WebApplicationFactory<Program>
 
     public static async Task<JsonElement> LoginAsync(HttpClient client, string user, string password, Dictionary<string, string>? items = null)
     {
-        var response = await client.PostAsJsonAsync("account/login", new { user, password, items });
-        return await ReadAsync(response);
+        return await ReadAsync(await PostLoginAsync(client, user, password, items));
     }
+
+    public static Task<HttpResponseMessage> PostLoginAsync(HttpClient client, string user, string password, Dictionary<string, string>? items = null) =>
+        client.PostAsJsonAsync("account/login", new { user, password, items });
 
     public static async Task<JsonElement> ReadAsync(HttpResponseMessage response)
     {

@@ -59,7 +59,7 @@ public class JwtTests(ExampleApp app) : IClassFixture<ExampleApp>
     public async Task JwtSignInReturnsTokenWithTheSessionAndNoCookie()
     {
         var user = await app.AddUserAsync(Password);
-        var response = await app.CreateIdentityClient().PostAsJsonAsync("account/login", new { user = user.Login, password = Password, items = JwtItems });
+        var response = await ExampleApp.PostLoginAsync(app.CreateIdentityClient(), user.Login, Password, JwtItems);
         var result = await ExampleApp.ReadAsync(response);
 
         Assert.True(result.GetProperty("isSuccess").GetBoolean());
@@ -133,7 +133,7 @@ public class JwtTests(ExampleApp app) : IClassFixture<ExampleApp>
     {
         var user = await app.AddUserAsync(Password);
         var client = app.CreateIdentityClient();
-        var login = await client.PostAsJsonAsync("account/login", new { user = user.Login, password = Password });
+        var login = await ExampleApp.PostLoginAsync(client, user.Login, Password);
         var cookie = ExampleApp.GetCookie(login, ExampleApp.SessionCookie)!.Split(';')[0];
 
         Assert.Equal(cookie, (await GetOutgoingHeadersAsync(client, false))["Cookie"]);

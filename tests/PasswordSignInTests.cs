@@ -17,7 +17,7 @@ public class PasswordSignInTests(ExampleApp app) : IClassFixture<ExampleApp>
         var user = await app.AddUserAsync(Password);
         var client = app.CreateIdentityClient();
 
-        var response = await client.PostAsJsonAsync("account/login", new { user = user.Login, password = Password });
+        var response = await ExampleApp.PostLoginAsync(client, user.Login, Password);
         var result = await ExampleApp.ReadAsync(response);
 
         Assert.True(result.GetProperty("isSuccess").GetBoolean());
@@ -91,7 +91,7 @@ public class PasswordSignInTests(ExampleApp app) : IClassFixture<ExampleApp>
         var user = await app.AddUserAsync(Password, p => p.PasswordDate = DateTime.UtcNow.AddDays(-1));
         var client = app.CreateIdentityClient();
 
-        var response = await client.PostAsJsonAsync("account/login", new { user = user.Login, password = Password });
+        var response = await ExampleApp.PostLoginAsync(client, user.Login, Password);
         var expired = await ExampleApp.ReadAsync(response);
 
         Assert.Equal(CommonErrors.Code.PasswordExpired, expired.GetProperty("code").GetString());
@@ -152,7 +152,7 @@ public class PasswordSignInTests(ExampleApp app) : IClassFixture<ExampleApp>
     {
         var user = await app.AddUserAsync(Password);
         var client = app.CreateIdentityClient();
-        var login = await client.PostAsJsonAsync("account/login", new { user = user.Login, password = Password });
+        var login = await ExampleApp.PostLoginAsync(client, user.Login, Password);
         var cookie = ExampleApp.GetCookie(login, ExampleApp.SessionCookie)!.Split(';')[0];
 
         (await client.PostAsync("account/logout", null)).EnsureSuccessStatusCode();
