@@ -1,5 +1,6 @@
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
+using System.Security.Cryptography;
 using Briraria.Platform.Identity.Enums;
 using Briraria.Platform.Identity.Extensions;
 using Briraria.Platform.Identity.JwtSecurityKey;
@@ -30,6 +31,17 @@ public class PasswordHashTests
 
         Assert.True(PasswordHashHelper.ConfirmPassword(hash, "Secret-1"));
         Assert.False(PasswordHashHelper.ConfirmPassword(hash, "Secret-2"));
+    }
+
+    [Fact]
+    public void NewHashesUseSha256WhileStoredSha1HashesStillConfirm()
+    {
+        const string sha1Hash = ".BLrUk6VheeuEZJIE3MjxBlCXJ6UPOej6cSQySoQG2o9C3m0Rz96Xfw";
+        var hash = PasswordHashHelper.NewDbHashAsBytes("Secret-1");
+
+        Assert.Equal(Rfc2898DeriveBytes.Pbkdf2("Secret-1", hash[1..21], 600000, HashAlgorithmName.SHA256, 20), hash[21..]);
+        Assert.True(PasswordHashHelper.ConfirmPassword(sha1Hash, "Secret-1"));
+        Assert.False(PasswordHashHelper.ConfirmPassword(sha1Hash, "Secret-2"));
     }
 
     [Fact]

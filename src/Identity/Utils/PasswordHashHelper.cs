@@ -28,6 +28,17 @@ public static class PasswordHashHelper
                     SaltLength = 20,
                     HashLength = 20,
                     AlgorithmIterations = 1996,
+                    HashAlgorithm = HashAlgorithmName.SHA1,
+                }
+            },
+            {
+                HashTypes.Rfc2898Sha256_20_20,
+                new HashTypeDesc
+                {
+                    SaltLength = 20,
+                    HashLength = 20,
+                    AlgorithmIterations = 600000,
+                    HashAlgorithm = HashAlgorithmName.SHA256,
                 }
             }
         };
@@ -36,7 +47,9 @@ public static class PasswordHashHelper
     public enum HashTypes
     {
         // Rfc2898 Iterations = 1996 SaltLength = 20 HashLength = 20
-        Rfc2898_20_20 = '.' //0x2e
+        Rfc2898_20_20 = '.', //0x2e
+        // Rfc2898 SHA-256 Iterations = 600000 SaltLength = 20 HashLength = 20
+        Rfc2898Sha256_20_20 = '$' //0x24
     };
 
     private class HashTypeDesc
@@ -44,6 +57,7 @@ public static class PasswordHashHelper
         internal int SaltLength { get; set; }
         internal int HashLength { get; set; }
         internal int AlgorithmIterations { get; set; }
+        internal HashAlgorithmName HashAlgorithm { get; set; }
 
         static int UUELength(int bytesLength)
         {
@@ -108,7 +122,7 @@ public static class PasswordHashHelper
 
     private static HashTypes GetCurrentHashType()
     {
-        return HashTypes.Rfc2898_20_20;
+        return HashTypes.Rfc2898Sha256_20_20;
     }
 
     private static HashTypes DetectHashType(char c)
@@ -147,7 +161,7 @@ public static class PasswordHashHelper
     {
         var hashTypeDesc = GetHashTypeDesc(hashType);
 
-        using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt, hashTypeDesc.AlgorithmIterations))
+        using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt, hashTypeDesc.AlgorithmIterations, hashTypeDesc.HashAlgorithm))
         {
             return pbkdf2.GetBytes(hashTypeDesc.HashLength);
         }
