@@ -59,7 +59,7 @@ internal class DomainNetBiosToDnsNameCachingService :
             return domains;
         }
 
-        DirectoryEntry entry = new DirectoryEntry();
+        using DirectoryEntry entry = new DirectoryEntry();
         // Strips the Domain-DNS and Schema prefixes from objectCategory to get the naming context
         // used as a second place to look for the partitions container.
         var ouName = entry.Properties["objectCategory"]?.Value?.ToString()
@@ -72,8 +72,8 @@ internal class DomainNetBiosToDnsNameCachingService :
             // Check if partition is present Configuration partition is present on all type of installation (Child->Parent->sibling)
             try
             {
-                var configNamingContext = new DirectoryEntry("LDAP://CN=Configuration," + standardNamingContext);
-                var searcher = new DirectorySearcher(configNamingContext) { Filter = "CN=Partitions" };
+                using var configNamingContext = new DirectoryEntry("LDAP://CN=Configuration," + standardNamingContext);
+                using var searcher = new DirectorySearcher(configNamingContext) { Filter = "CN=Partitions" };
                 var result = searcher.FindOne();
                 if (result != null)
                 {
@@ -95,8 +95,8 @@ internal class DomainNetBiosToDnsNameCachingService :
             // Catching exception when tailspintoys.com is not reachable
             try
             {
-                var schemaNamingContext = new DirectoryEntry("LDAP://" + ouName);
-                var searcher = new DirectorySearcher(schemaNamingContext) { Filter = "CN=Partitions" };
+                using var schemaNamingContext = new DirectoryEntry("LDAP://" + ouName);
+                using var searcher = new DirectorySearcher(schemaNamingContext) { Filter = "CN=Partitions" };
                 var result = searcher.FindOne();
                 if (result != null)
                 {
@@ -112,9 +112,9 @@ internal class DomainNetBiosToDnsNameCachingService :
         if (partitionsName != null)
         {
             partitionsName = "CN=Partitions," + partitionsName;
-            var entryPartition = new DirectoryEntry("LDAP://" + partitionsName);
-            var partitionSearcher = new DirectorySearcher(entryPartition) { Filter = "(nETBIOSName=*)" };
-            var netBiosNameSearchResultCollection = partitionSearcher.FindAll();
+            using var entryPartition = new DirectoryEntry("LDAP://" + partitionsName);
+            using var partitionSearcher = new DirectorySearcher(entryPartition) { Filter = "(nETBIOSName=*)" };
+            using var netBiosNameSearchResultCollection = partitionSearcher.FindAll();
             if (netBiosNameSearchResultCollection != null)
             {
                 foreach (SearchResult netBiosNameResult in netBiosNameSearchResultCollection)
@@ -131,8 +131,8 @@ internal class DomainNetBiosToDnsNameCachingService :
 
         // Trusted-domain entries add flatName to trustPartner, but never overwrite a name already
         // filled from the partitions.
-        var domainSearcher = new DirectorySearcher(entry) { Filter = "(flatName=*)" };
-        var domainSearchResultCollection = domainSearcher.FindAll();
+        using var domainSearcher = new DirectorySearcher(entry) { Filter = "(flatName=*)" };
+        using var domainSearchResultCollection = domainSearcher.FindAll();
         if (domainSearchResultCollection != null)
         {
             foreach (SearchResult domainResult in domainSearchResultCollection)

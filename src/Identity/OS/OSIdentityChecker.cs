@@ -26,8 +26,8 @@ internal sealed class OSIdentityChecker : IOSIdentityChecker
         }
         _logger.LogDebug("Проверка пользователя {samAccountName} в домене {dnsName}", samAccountName, dnsName);
 
-        var de = new DirectoryEntry("LDAP://" + dnsName);
-        var searcher = new DirectorySearcher(de) { Filter = "(&(objectClass=user)(SAMAccountName=" + EscapeLdapFilterValue(samAccountName) + "))" };
+        using var de = new DirectoryEntry("LDAP://" + dnsName);
+        using var searcher = new DirectorySearcher(de) { Filter = "(&(objectClass=user)(SAMAccountName=" + EscapeLdapFilterValue(samAccountName) + "))" };
         var searchResult = searcher.FindOne();
         
         if (searchResult != null)
@@ -61,8 +61,8 @@ internal sealed class OSIdentityChecker : IOSIdentityChecker
 
         _logger.LogDebug("Проверка пользователя {userPrincipalName} в домене {dnsName}", userPrincipalName, dnsName);
         
-        var de = new DirectoryEntry("LDAP://" + dnsName);
-        var searcher = new DirectorySearcher(de) { Filter = "(&(objectClass=user)(userPrincipalName=" + EscapeLdapFilterValue(userPrincipalName) + "))" };
+        using var de = new DirectoryEntry("LDAP://" + dnsName);
+        using var searcher = new DirectorySearcher(de) { Filter = "(&(objectClass=user)(userPrincipalName=" + EscapeLdapFilterValue(userPrincipalName) + "))" };
         var result = searcher.FindOne();
         if (result != null)
         {
@@ -72,7 +72,7 @@ internal sealed class OSIdentityChecker : IOSIdentityChecker
         
         // If the principal name is not found, the check falls back to the account-name part before
         // '@', so a user whose stored principal name differs still counts as existing.
-        var searcherSamName = new DirectorySearcher(de) { Filter = "(&(objectClass=user)(SAMAccountName=" + EscapeLdapFilterValue(samAccountName) + "))" };
+        using var searcherSamName = new DirectorySearcher(de) { Filter = "(&(objectClass=user)(SAMAccountName=" + EscapeLdapFilterValue(samAccountName) + "))" };
         var result1 = searcherSamName.FindOne();
         if (result1 != null)
         {
