@@ -54,7 +54,7 @@ public class ExampleUser
 
 public class ExampleSession
 {
-    public long Id { get; set; }
+    public Guid Id { get; set; }
 
     /// <summary>
     /// Random key that the session cookie holds.

@@ -3,14 +3,16 @@ using Briraria.Platform.Identity.Localization;
 namespace Briraria.Platform.Identity.Example;
 
 /// <summary>
-/// Sign-in with database sessions that refuses a blocked user.
+/// Sign-in with database sessions and the public session cookie; a blocked user is refused.
 /// </summary>
 public class ExampleIdentityManager(
     IUserManager<ExampleUser, long> userManager,
     BrirariaIdentityManagerDependencies deps,
-    ISessionManager<ExampleSession, long> sessionManager)
-    : BrirariaIdentityManagerSession<ExampleUser, long, ExampleSession, long>(userManager, deps, sessionManager)
+    ISessionManager<ExampleSession, Guid> sessionManager)
+    : BrirariaIdentityManagerSession<ExampleUser, long, ExampleSession, Guid>(userManager, deps, sessionManager)
 {
+    protected override bool PublicSessionCookieEnabled => true;
+
     protected override Task<BrirariaSignInResult> ValidateLoginAsync(CancellationToken cancellationToken = default)
     {
         return Task.FromResult(UserManager.CurrentUser!.IsBlocked

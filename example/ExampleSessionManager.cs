@@ -11,17 +11,17 @@ namespace Briraria.Platform.Identity.Example;
 
 public class ExampleSessionManager(
     ExampleDbContext db,
-    ILogger<SessionManagerBaseDb<ExampleSession, long>> logger,
+    ILogger<SessionManagerBaseDb<ExampleSession, Guid>> logger,
     IAppCache cache,
     IDbDateTime dbDateTime,
     IAppSettingsService appSettingsService)
-    : SessionManagerBaseDb<ExampleSession, long>(logger, cache, dbDateTime)
+    : SessionManagerBaseDb<ExampleSession, Guid>(logger, cache, dbDateTime)
 {
     protected override DbContext DbContext => db;
 
-    protected override long GetId(ExampleSession session) => session.Id;
+    protected override Guid GetId(ExampleSession session) => session.Id;
 
-    public override Task<ExampleSession> GetSessionAsync(long sessionId, CancellationToken cancellationToken = default)
+    public override Task<ExampleSession> GetSessionAsync(Guid sessionId, CancellationToken cancellationToken = default)
     {
         return db.Sessions.FirstOrDefaultAsync(p => p.Id == sessionId, cancellationToken)!;
     }
@@ -65,7 +65,7 @@ public class ExampleSessionManager(
 
     public override async Task<string> GetSidBySessionIdAsync(string sessionId, CancellationToken cancellationToken = default)
     {
-        return (await GetSessionAsync(long.Parse(sessionId), cancellationToken))?.Sid!;
+        return (await GetSessionAsync(Guid.Parse(sessionId), cancellationToken))?.Sid!;
     }
 
     protected override Task<DateTime?> GetExpirationTimeAsync(ExampleSession session, CancellationToken cancellationToken = default)

@@ -42,11 +42,11 @@ services.AddIdentityServices();
 services.AddPasswordPolicyServices();
 services.AddScoped<IUserManager<ExampleUser, long>, ExampleUserManager>();
 services.AddScoped<ExampleSessionManager>();
-services.AddScoped<ISessionManager<ExampleSession, long>>(p => p.GetRequiredService<ExampleSessionManager>());
+services.AddScoped<ISessionManager<ExampleSession, Guid>>(p => p.GetRequiredService<ExampleSessionManager>());
 services.AddScoped<ISessionManagerBase>(p => p.GetRequiredService<ExampleSessionManager>());
 services.AddScoped<IBrirariaIdentityManager, ExampleIdentityManager>();
 services.AddScoped<IHttpIdentityHelper, ExampleHttpIdentityHelper>();
-services.AddScoped<SessionCookieAuthenticationEvents<ExampleSession, long, long>>();
+services.AddScoped<SessionCookieAuthenticationEvents<ExampleSession, Guid, long>>();
 
 var authentication = services.AddAuthentication(BrirariaAuthenticationDefaults.AuthenticationScheme)
     .AddCookie(BrirariaAuthenticationDefaults.AuthenticationScheme, o =>
@@ -55,7 +55,7 @@ var authentication = services.AddAuthentication(BrirariaAuthenticationDefaults.A
         o.SessionStore = new TicketStore(BrirariaAuthenticationDefaults.AuthenticationScheme);
         o.TicketDataFormat = new UnsecureTicketDataFormat(BrirariaAuthenticationDefaults.AuthenticationScheme);
         o.CookieManager = new CookieManager();
-        o.EventsType = typeof(SessionCookieAuthenticationEvents<ExampleSession, long, long>);
+        o.EventsType = typeof(SessionCookieAuthenticationEvents<ExampleSession, Guid, long>);
     })
     .AddCookie(BrirariaAuthenticationDefaults.TmpAuthenticationScheme, o => o.Cookie = new BrirariaPlatformCookieBuilder(true))
     .AddScheme<AuthenticationSchemeOptions, NegotiateStandInHandler>(NegotiateStandInHandler.AuthenticationType, null);

@@ -67,7 +67,7 @@ public class JwtTests(ExampleApp app) : IClassFixture<ExampleApp>
         var principal = Validate(result.GetProperty("jwt").GetString()!, await GetSigningKeysAsync());
         Assert.Equal(user.Login, principal.Identity!.Name);
         Assert.Equal(user.Id.ToString(), principal.FindFirstValue(ClaimTypes.NameIdentifier));
-        var sessionId = long.Parse(principal.FindFirstValue(BrirariaClaimTypes.BrirariaSessionId)!);
+        var sessionId = Guid.Parse(principal.FindFirstValue(BrirariaClaimTypes.BrirariaSessionId)!);
         Assert.Equal(user.Id, (await app.WithDbAsync(db => db.Sessions.SingleAsync(p => p.Id == sessionId))).UserId);
     }
 

@@ -1,8 +1,15 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Security.Claims;
+using Briraria.Platform.Identity.Authentication;
 using Briraria.Platform.Identity.Example;
 using Briraria.Platform.Identity.Localization;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace Briraria.Platform.Identity.Tests;
@@ -10,6 +17,8 @@ namespace Briraria.Platform.Identity.Tests;
 public class PasswordSignInTests(ExampleApp app) : IClassFixture<ExampleApp>
 {
     private const string Password = "Secret-12";
+
+    private const string PublicSessionCookie = "BrirariaSessionPublic";
 
     [Fact]
     public async Task RightPasswordGivesSessionCookieNamedAndScopedBySettings()
@@ -148,15 +157,38 @@ public class PasswordSignInTests(ExampleApp app) : IClassFixture<ExampleApp>
     }
 
     [Fact]
+    public async Task MissingSessionSignsOutOfTheValidatedCookieScheme()
+    {
+        using var scope = app.Services.CreateScope();
+        var services = scope.ServiceProvider;
+        var context = new DefaultHttpContext { RequestServices = services };
+        var scheme = (await services.GetRequiredService<IAuthenticationSchemeProvider>().GetSchemeAsync(BrirariaAuthenticationDefaults.AuthenticationScheme))!;
+        var options = services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>().Get(scheme.Name);
+        // The identity was made by the OpenId provider's scheme.
+        var identity = new ClaimsIdentity([new Claim(BrirariaClaimTypes.BrirariaSessionId, Guid.NewGuid().ToString())], "ExampleOidc.Provider");
+        var validation = new CookieValidatePrincipalContext(context, scheme, options, new AuthenticationTicket(new ClaimsPrincipal(identity), scheme.Name));
+
+        await services.GetRequiredService<SessionCookieAuthenticationEvents<ExampleSession, Guid, long>>().ValidatePrincipal(validation);
+
+        Assert.Null(validation.Principal);
+        Assert.StartsWith(ExampleApp.SessionCookie + "=;", context.Response.Headers.SetCookie.ToString());
+    }
+
+    [Fact]
     public async Task SignOutRemovesTheSessionAndItsCookie()
     {
         var user = await app.AddUserAsync(Password);
         var client = app.CreateIdentityClient();
         var login = await ExampleApp.PostLoginAsync(client, user.Login, Password);
         var cookie = ExampleApp.GetCookie(login, ExampleApp.SessionCookie)!.Split(';')[0];
+        Assert.NotNull(ExampleApp.GetCookie(login, PublicSessionCookie));
 
-        (await client.PostAsync("account/logout", null)).EnsureSuccessStatusCode();
+        var logout = await client.PostAsync("account/logout", null);
 
+        logout.EnsureSuccessStatusCode();
+        // The public cookie is deleted, so an empty value tells that nobody is signed in.
+        Assert.Contains(logout.Headers.GetValues("Set-Cookie"), p => p.StartsWith(PublicSessionCookie + "=;"));
+        Assert.Null(ExampleApp.GetCookie(logout, PublicSessionCookie));
         Assert.False(await app.WithDbAsync(db => db.Sessions.AnyAsync(p => p.UserId == user.Id)));
         var oldCookieClient = app.CreateIdentityClient(handleCookies: false);
         oldCookieClient.DefaultRequestHeaders.Add("Cookie", cookie);

@@ -257,7 +257,7 @@ namespace Briraria.Platform.Identity
         private void RemovePublicSessionCookie()
         {
             var options = CookieBuilderPublic.Build(Context);
-            Context.Response.Cookies.Append(CookieBuilderPublic.Name, Guid.Empty.ToString(), options);
+            Context.Response.Cookies.Delete(CookieBuilderPublic.Name, options);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
@@ -120,10 +121,9 @@ namespace Briraria.Platform.Identity
 
             if (!string.IsNullOrEmpty(sessionIdStr))
             {
-                // The claim value must convert to TSessionId through Convert.ChangeType; a type
-                // without IConvertible support, such as Guid, throws here after the cookie is
-                // already gone.
-                var sessionId = (TSessionId)Convert.ChangeType(sessionIdStr, typeof(TSessionId));
+                // The claim value is converted to TSessionId by the type's converter, so ids
+                // without IConvertible support, such as Guid, are read as well.
+                var sessionId = (TSessionId)TypeDescriptor.GetConverter(typeof(TSessionId)).ConvertFromInvariantString(sessionIdStr)!;
                 var session = await SessionManager.GetSessionAsync(sessionId, cancellationToken);
                 // A missing session is ignored, so signing out twice does not fail.
                 if (session != null)

@@ -1,5 +1,6 @@
 namespace Briraria.Platform.Identity;
 
+using System.ComponentModel;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
@@ -39,7 +40,7 @@ public class
             return;
         }
 
-        var scheme = identity.AuthenticationType;
+        var scheme = context.Scheme.Name;
 
         // Извлекаем sessionId
         var sessionIdStr = identity.Claims.FirstOrDefault(p => p.Type == BrirariaClaimTypes.BrirariaSessionId)?.Value;
@@ -49,9 +50,9 @@ public class
             return;
         }
 
-        // The claim text is converted to the session id type with the invariant behaviour of
-        // ChangeType; text that does not fit throws here.
-        var sessionId = (TSessionId)Convert.ChangeType(sessionIdStr, typeof(TSessionId));
+        // The claim text is converted to the session id type by the type's converter in the
+        // invariant culture; text that does not fit throws here.
+        var sessionId = (TSessionId)TypeDescriptor.GetConverter(typeof(TSessionId)).ConvertFromInvariantString(sessionIdStr)!;
         var session = await _sessionManager.GetValidSessionAsync(sessionId, cancellationToken);
         // When the session is missing or invalid, the principal is rejected and the scheme's
         // cookie is cleared, so the next request is no longer signed in.

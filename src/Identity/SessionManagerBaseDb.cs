@@ -115,8 +115,8 @@ public abstract class SessionManagerBaseDb<TSession, TSessionId> : SessionManage
             // Reloading refreshes the tracked entity from the database so the update is applied to
             // current values rather than to a stale copy.
             await entry.ReloadAsync(cancellationToken);
-            // Skips the update when the reload left no entity to work on.
-            if (entry.Entity != null)
+            // Skips the update when the reload found the row deleted and detached the entry.
+            if (entry.State != EntityState.Detached)
             {
                 await UpdateSessionActivityInnerAsync(session, principal, cancellationToken);
             }            
