@@ -108,7 +108,7 @@ namespace Briraria.Platform.Identity
                 return null;
             }
             var items = result?.Properties?.Items;
-            if (items == null || !items.ContainsKey("LoginProvider") || items["LoginProvider"] != scheme)
+            if (items == null || !items.ContainsKey(ExternalConstants.LOGIN_PROVIDER_KEY) || items[ExternalConstants.LOGIN_PROVIDER_KEY] != scheme)
             {
                 return null;
             }
@@ -356,7 +356,7 @@ namespace Briraria.Platform.Identity
             // если нет, то включаем только Core.JwtBearer
             if (Configuration.BearerEnabled() && Configuration.CookieEnabled())
             {
-                return "Smart";
+                return BrirariaAuthenticationDefaults.SmartScheme;
             }
             else if (!Configuration.BearerEnabled())
             {
@@ -603,7 +603,7 @@ namespace Briraria.Platform.Identity
         /// <param name="cancellationToken">Токен отмены</param>
         protected virtual Task<string> GetOsUserNameAsync(CancellationToken cancellationToken = default)
         {
-            var userName = Context.User.GetUserName(i => i.AuthenticationType == "Negotiate" || i.AuthenticationType == "Kerberos");
+            var userName = Context.User.GetUserName(i => i.AuthenticationType == "Negotiate" || i.AuthenticationType == BrirariaAuthenticationDefaults.Kerberos);
             return Task.FromResult(userName);
         }
 
@@ -755,7 +755,7 @@ namespace Briraria.Platform.Identity
             {
                 RedirectUri = redirectUrl
             };
-            properties.Items["LoginProvider"] = externalProvider;
+            properties.Items[ExternalConstants.LOGIN_PROVIDER_KEY] = externalProvider;
             if (extraProperties != null)
             {
                 foreach (var currentExtraProperty in extraProperties)

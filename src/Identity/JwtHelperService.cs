@@ -5,6 +5,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using Briraria.Platform.AppSettings;
 using Briraria.Platform.AppSettings.Abstractions;
+using Briraria.Platform.Identity.Constants;
 using Briraria.Platform.Identity.Enums;
 using Briraria.Platform.Identity.JwtSecurityKey;
 using Briraria.Platform.Settings.Identity;
@@ -58,11 +59,11 @@ public class JwtHelperService : IJwtHelperService
         int expireMinutes = 60,
         CancellationToken cancellationToken = default)
     {
-        // Issuer and audience are fixed strings; a validator must expect exactly these values.
+        // Issuer and audience are fixed constants; a validator must expect exactly these values.
         var securityTokenDescriptor = new SecurityTokenDescriptor
         {
-            Issuer = "Briraria.Platform.Jwt",
-            Audience = "Briraria.Platform.Audience",
+            Issuer = BrirariaJwtConstants.Issuer,
+            Audience = BrirariaJwtConstants.Audience,
             Subject = identity,
             Expires = DateTime.UtcNow.AddMinutes(expireMinutes),
             SigningCredentials = await GetSigningCredentialsAsync(cancellationToken)
@@ -149,12 +150,11 @@ public class JwtHelperService : IJwtHelperService
     {
         // When no settings are stored, defaults are used: 120 minutes of key lifetime and a 20
         // minute refresh threshold, with the algorithm left at its default value.
-        var value = await _appSettingsService!.GetAsync<JwtSigningCfg>()
+        return await _appSettingsService!.GetAsync<JwtSigningCfg>()
             ?? new JwtSigningCfg
             {
-                ExpireMinutes = 120,
-                RefreshThresholdInMin = 20
+                ExpireMinutes = BrirariaJwtConstants.DefaultSignExpireMinutes,
+                RefreshThresholdInMin = BrirariaJwtConstants.DefaultSignRefreshThresholdInMin
             };
-        return value;
     }
 }

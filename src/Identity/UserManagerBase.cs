@@ -124,10 +124,10 @@ public abstract class UserManagerBase<TUser, TUserId> : IUserManager<TUser, TUse
     protected virtual async Task<CheckPasswordExpiredResult> CheckPasswordExpiredInnerAsync(CancellationToken cancellationToken = default)
     {
         var passwordDate = await GetPasswordDateAsync(cancellationToken);
-        // Returns 0 when there is no password date or the date is still in the future, otherwise
-        // 1. The date is treated as the moment the password stops being valid; GetUtcNow keeps the
-        // comparison in UTC.
-        return (CheckPasswordExpiredResult)(passwordDate == null || passwordDate.Value > TimeProvider.GetUtcNow().UtcDateTime ? 0 : 1);
+        // Returns Valid when there is no password date or the date is still in the future, otherwise
+        // Invalid. The date is treated as the moment the password stops being valid; GetUtcNow keeps
+        // the comparison in UTC.
+        return passwordDate == null || passwordDate.Value > TimeProvider.GetUtcNow().UtcDateTime ? CheckPasswordExpiredResult.Valid : CheckPasswordExpiredResult.Invalid;
     }
 
     /// <summary>

@@ -94,11 +94,11 @@ public abstract class UserManagerBaseDb<TUser, TUserId> : UserManagerBase<TUser,
         
         var maxFailedAccessAttempts = systemIdentityCfg.MaxFailedAccessAttempts;
 
-        // An out-of-range stored value falls back to the maximum of 15 rather than failing the
+        // An out-of-range stored value falls back to the default of 15 rather than failing the
         // login.
         if (maxFailedAccessAttempts < 1 || maxFailedAccessAttempts > 15)
         {
-            maxFailedAccessAttempts = 15;
+            maxFailedAccessAttempts = SystemIdentityCfg.DefaultMaxFailedAccessAttempts;
         }
 
         // The counter is incremented before the comparison. With a limit of 3, the third failure
@@ -118,8 +118,8 @@ public abstract class UserManagerBaseDb<TUser, TUserId> : UserManagerBase<TUser,
         var passwordDate = await GetPasswordDateAsync(cancellationToken);
         var now = await DbDateTime.UtcNowAsync(cancellationToken);
         // Uses database time so expiry agrees with other database-side checks; otherwise it is the
-        // same 0/1 rule as the base.
-        return (CheckPasswordExpiredResult)(passwordDate == null || passwordDate.Value > now ? 0 : 1);
+        // same Valid/Invalid rule as the base.
+        return passwordDate == null || passwordDate.Value > now ? CheckPasswordExpiredResult.Valid : CheckPasswordExpiredResult.Invalid;
     }
 
     /// <summary>
@@ -181,8 +181,7 @@ public abstract class UserManagerBaseDb<TUser, TUserId> : UserManagerBase<TUser,
 
             var canConnect = await CanConnectAsync(realDbLogin, password, cancellationToken);
 
-            // 0 means the password matched and 1 means it did not.
-            return (CheckPasswordResult)(canConnect ? 0 : 1);
+            return canConnect ? CheckPasswordResult.Valid : CheckPasswordResult.Invalid;
         }
 
         if (!string.IsNullOrWhiteSpace(pwdHash))
@@ -190,7 +189,7 @@ public abstract class UserManagerBaseDb<TUser, TUserId> : UserManagerBase<TUser,
             // пользователь web
             Logger.LogDebug("Проверка пользователя web");
 
-            return (CheckPasswordResult)(VerifyHashedPassword(pwdHash, password) ? 0 : 1);
+            return VerifyHashedPassword(pwdHash, password) ? CheckPasswordResult.Valid : CheckPasswordResult.Invalid;
         }
 
         // A user with neither a database login nor a hash has no password to check.
