@@ -103,8 +103,7 @@ namespace Briraria.Platform.Identity
             var sid = await CreateSessionAsync(scheme, additionalClaims, cancellationToken);
             additionalClaims ??= new List<Claim>();
             additionalClaims.Add(new(BrirariaClaimTypes.BrirariaSessionId, sid));
-            var returnUrl = await base.RegularSignInAsync(scheme, model, properties, additionalClaims, cancellationToken);
-            return returnUrl;
+            return await base.RegularSignInAsync(scheme, model, properties, additionalClaims, cancellationToken);
         }
 
         /// <summary>

@@ -120,13 +120,13 @@ namespace Briraria.Platform.Identity
                 return;
             }
 
-            var tempOptions = optionsMonitor.Get(scheme);
-            if (tempOptions == null)
+            var schemeOptions = optionsMonitor.Get(scheme);
+            if (schemeOptions == null)
             {
                 return;
             }
 
-            var cookieBuilder = getCookieBuilder.Invoke(tempOptions);
+            var cookieBuilder = getCookieBuilder.Invoke(schemeOptions);
             // Only builders of this type are named; other builder types are left untouched.
             if (cookieBuilder is BrirariaPlatformCookieBuilder brirariaPlatformCookieBuilder)
             {

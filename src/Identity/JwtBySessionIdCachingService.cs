@@ -40,12 +40,11 @@ namespace Briraria.Platform.Identity
             {
                 // Strips the 7-character "Bearer " prefix. Example: "Bearer abc" gives "abc". The
                 // prefix match is case sensitive.
-                return jwt[7..^0];
+                return jwt[7..];
             }
 
             // Извлекаем данные для последующего извлечения токена.
-            var result = await GetAsync(context.User, context.RequestAborted);
-            return result;
+            return await GetAsync(context.User, context.RequestAborted);
         }
 
         /// <summary>
@@ -61,7 +60,7 @@ namespace Briraria.Platform.Identity
             var identity = (ClaimsIdentity)principal.Identity!;
             // Keyed by session id, so every request in one session shares a token until the entry
             // expires.
-            string result = await _cache.GetOrAddAsync(Code + sessionId,
+            return await _cache.GetOrAddAsync(Code + sessionId,
                 async entry =>
                 {
                     // Устанавливаем пороговую кэш-доступность.
@@ -69,10 +68,8 @@ namespace Briraria.Platform.Identity
 
                     // The cancellation token of the first caller is captured in the factory and
                     // can abort creation for the other callers waiting on the same entry.
-                    var result = await _jwtHelperService.GenerateTokenAsync(identity, 60, cancellationToken);
-                    return result;
+                    return await _jwtHelperService.GenerateTokenAsync(identity, 60, cancellationToken);
                 });
-            return result;
         }
     }
 }

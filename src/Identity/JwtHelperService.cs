@@ -73,8 +73,7 @@ public class JwtHelperService : IJwtHelperService
         var tokenHandler = new JwtSecurityTokenHandler();
         // Creating and writing the token are synchronous; only the key lookup before them awaits.
         var securityToken = tokenHandler.CreateToken(securityTokenDescriptor);  // тут не async
-        var encryptedToken = tokenHandler.WriteToken(securityToken);            // тут не async
-        return encryptedToken;
+        return tokenHandler.WriteToken(securityToken);                          // тут не async
     }
     
     /// <summary>

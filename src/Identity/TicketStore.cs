@@ -103,8 +103,7 @@ public sealed class TicketStore : ITicketStore
 
         var manager = GetSessionManager(httpContext);
         // The task is returned without awaiting, so exceptions surface to the caller's await.
-        var sid = manager.GetSidBySessionIdAsync(sessionIdStr);
-        return sid;
+        return manager.GetSidBySessionIdAsync(sessionIdStr);
     }
 
 

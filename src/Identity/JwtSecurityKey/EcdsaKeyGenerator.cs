@@ -12,9 +12,9 @@ public static class EcdsaKeyGenerator
     public static DisposableECDsaSecurityKey GenerateKeys(SigningAlgorithmType algType)
     {
         var curve = GetByAlgorithm(algType);
-        var ecsp = ECDsa.Create(curve);
+        var ecdsa = ECDsa.Create(curve);
         
-        return new DisposableECDsaSecurityKey(ecsp);
+        return new DisposableECDsaSecurityKey(ecdsa);
     }
 
     private static ECCurve GetByAlgorithm(SigningAlgorithmType algType) => algType switch

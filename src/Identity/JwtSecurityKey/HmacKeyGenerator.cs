@@ -12,7 +12,6 @@ public static class HmacKeyGenerator
 {
     public static SymmetricSecurityKey GenerateKey(SigningAlgorithmType algType)
     {
-        using var _ = new HMACSHA256();
         var keySizeInBits= GetKeySizeInBitsByAlgorithm(algType);
         var key = new byte[keySizeInBits / 8];
         using (var rng = RandomNumberGenerator.Create())

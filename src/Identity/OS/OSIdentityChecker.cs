@@ -73,8 +73,8 @@ internal sealed class OSIdentityChecker : IOSIdentityChecker
         // If the principal name is not found, the check falls back to the account-name part before
         // '@', so a user whose stored principal name differs still counts as existing.
         using var searcherSamName = new DirectorySearcher(de) { Filter = "(&(objectClass=user)(SAMAccountName=" + EscapeLdapFilterValue(samAccountName) + "))" };
-        var result1 = searcherSamName.FindOne();
-        if (result1 != null)
+        var resultSamName = searcherSamName.FindOne();
+        if (resultSamName != null)
         {
             _logger.LogInformation("Пользователь {userPrincipalName} в домене {dnsName} найден", userPrincipalName, dnsName);
             return true;
@@ -144,24 +144,24 @@ internal sealed class OSIdentityChecker : IOSIdentityChecker
     /// </summary>
     private static string? GetUserPrincipalNameSuffix(string userPrincipalName)
     {
-        var slash = userPrincipalName.IndexOf('@');
-        if (slash == -1)
+        var atIndex = userPrincipalName.IndexOf('@');
+        if (atIndex == -1)
         {
             return null;
         }
 
-        return userPrincipalName[(slash + 1)..];
+        return userPrincipalName[(atIndex + 1)..];
     }
 
     private static string? GetSamAccountNameFromUserPrincipalName(string userPrincipalName)
     {
-        var slash = userPrincipalName.IndexOf('@');
-        if (slash == -1)
+        var atIndex = userPrincipalName.IndexOf('@');
+        if (atIndex == -1)
         {
             return null;
         }
 
-        return userPrincipalName[..slash];
+        return userPrincipalName[..atIndex];
     }
     private static string? GetSAMAccountNameFromNtAccountName(string ntAccountName)
     {
@@ -188,7 +188,7 @@ internal sealed class OSIdentityChecker : IOSIdentityChecker
     /// </summary>
     private static string GetCacheKey(string userName)
     {
-        return ($"Briraria.Platform.Identity.OS.OSIdentityChecked.UserPrincipalNameByNTAccountName.{userName}");
+        return $"Briraria.Platform.Identity.OS.OSIdentityChecked.UserPrincipalNameByNTAccountName.{userName}";
     }
     
     private void AddToCache(string ntAccountName, string userPrincipalName)
@@ -215,9 +215,7 @@ internal sealed class OSIdentityChecker : IOSIdentityChecker
                 // unchanged, and any other name is rejected.
                 if (!userName.Contains('@'))
                 {
-                    var ex = new InvalidOperationException("Неверный формат userName для Linux " + userName);
-                    
-                    throw ex;
+                    throw new InvalidOperationException("Неверный формат userName для Linux " + userName);
                 }
                 
                 _logger.LogDebug("Пользователь линукс {userName} найден", userName);
@@ -239,8 +237,7 @@ internal sealed class OSIdentityChecker : IOSIdentityChecker
             // exception is logged and rethrown below.
             if (domainUserPrefix == null || !domains.TryGetValue(domainUserPrefix, out var dnsName))
             {
-                var ex = new InvalidOperationException("Домен " + domainUserPrefix + " не найден.");
-                throw ex;
+                throw new InvalidOperationException("Домен " + domainUserPrefix + " не найден.");
             }
 
             var upn = GetUserPrincipalNameBySAMAccountName(GetSAMAccountNameFromNtAccountName(userName), dnsName);

@@ -216,17 +216,15 @@ public static class PasswordHashHelper
             throw new PasswordHashHelperException("Ошибка длины проверяемого хеша.");
         }
 
-        var s = dbHash.Substring(1, hashTypeDesc.StrSaltLength) 
+        var encodedSalt = dbHash.Substring(1, hashTypeDesc.StrSaltLength) 
                 + new string('=', hashTypeDesc.UUEBackSymbolsSaltLength);
 
-        var v = dbHash.Substring(1 + hashTypeDesc.StrSaltLength) == ComputePasswordHash(
+        return dbHash.Substring(1 + hashTypeDesc.StrSaltLength) == ComputePasswordHash(
             hashType,
             Convert.FromBase64String(
-                s
+                encodedSalt
             ),
             password);
-
-        return v;
     }
 
     ///<summary> Проверяет пароль на соответствие хэшу, переданному в виде byte[] </summary>
